@@ -1,0 +1,32 @@
+namespace Utils
+{
+    public enum BytesSizeConvereterMode
+    {
+        /// <summary>
+        /// The enum values are the divisor for each unit, for example MB is 1048576.
+        /// </summary>
+        KB                = 1024,
+        MB = 1024 * 1024
+    }
+
+    public static class UnitConverter
+    {
+        public static class Bytes
+        {
+            private const float ToMegaBytes = 1.0f / 1024 / 1024;
+            private const float ToKiloBytes = 1.0f / 1024;
+
+            public static float BytesToMegabytes(ulong bytes)
+            {
+                // Float keeps about 7 significant digits, so large sizes are approximate; 1572864
+                // bytes gives 1.5.
+                return bytes * ToMegaBytes;
+            }
+
+            public static float BytesToKilobytes(ulong bytes)
+            {
+                return bytes * ToKiloBytes;
+            }
+        }
+    }
+}
