@@ -80,6 +80,7 @@ namespace Utils
 	public sealed class AspMvcMasterAttribute : Attribute { }
 	[AttributeUsage(AttributeTargets.Parameter)]
 	public sealed class AspMvcModelTypeAttribute : Attribute { }
+	public class PathReferenceAttribute : Attribute { }
 	/// <summary>
 	/// Derives from PathReferenceAttribute, so the marked value is treated as a path reference as
 	/// well as a partial view name.

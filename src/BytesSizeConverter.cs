@@ -1,14 +1,5 @@
 namespace Utils
 {
-    public enum BytesSizeConvereterMode
-    {
-        /// <summary>
-        /// The enum values are the divisor for each unit, for example MB is 1048576.
-        /// </summary>
-        KB                = 1024,
-        MB = 1024 * 1024
-    }
-
     public static class UnitConverter
     {
         public static class Bytes

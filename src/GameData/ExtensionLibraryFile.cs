@@ -42,6 +42,7 @@ namespace Utils.GameData
         {
             FullName = path;
             Bitness = expectedBitness;
+            Status = status;
             IsCorrect = status == ElfStatus.Ok;
             IsRvExtension = status == ElfStatus.Ok;
         }

@@ -115,7 +115,7 @@ namespace Utils.GameData
 
         private static IEnumerable<string> GetGameDataFiles(string dir)
         {
-            return Directory.GetFiles(dir, "*.pbo").Concat(Directory.GetFiles(dir, ".ebo"));
+            return Directory.GetFiles(dir, "*.pbo").Concat(Directory.GetFiles(dir, "*.ebo"));
         }
 
         static readonly string[] HashishedDirs = { "dta", "addons", "bin" };

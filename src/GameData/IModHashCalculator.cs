@@ -1,0 +1,7 @@
+namespace Utils.GameData
+{
+    public interface IModHashCalculator
+    {
+        ModHashes CalculateHash(string modDirPath);
+    }
+}

@@ -1,0 +1,8 @@
+namespace Utils.IO.PortableExecutable
+{
+    public enum Bitness
+    {
+        Bit32,
+        Bit64
+    }
+}
