@@ -9,7 +9,7 @@ public static class IEnumerableExtension {
         public static int Count(this IEnumerable source) {
             var coll = source as ICollection;
             if (coll != null) return coll.Count;
-            return source.Cast<object>().Count();
+            return Enumerable.Count(source.Cast<object>());
         }
     }
 }
