@@ -101,14 +101,14 @@ namespace Utils.Tests
                 changed.Release();
             };
 
-            checker.StartChecking(TimeSpan.FromMilliseconds(20));
-            Thread.Sleep(200);
+            checker.StartChecking(TimeSpan.FromMilliseconds(100));
+            Thread.Sleep(400);
             helper.IsOnline = false;
             Assert.True(changed.Wait(5000));
-            Thread.Sleep(200);
+            Thread.Sleep(400);
             helper.IsOnline = true;
             Assert.True(changed.Wait(5000));
-            Thread.Sleep(200);
+            Thread.Sleep(400);
             checker.StopChecking();
 
             lock (changes) Assert.Equal(new[] { ConnectionStatus.Offline, ConnectionStatus.Online }, changes.ToArray());
