@@ -34,16 +34,15 @@ namespace Utils.Collections
         }
 
         /// <summary>
-        /// Runs updater on the first queued match while holding the lock. A default value counts as
-        /// no match.
+        /// Runs updater on the first queued match while holding the lock.
         /// </summary>
         public bool Contains(System.Func<T, bool> selector, System.Action<T> updater)
         {
             lock (_key)
             {
-                var existing = _collection.FirstOrDefault(selector);
-                if (existing == null) return false;
-                updater.Invoke(existing);
+                var existing = _collection.Where(selector).Take(1).ToArray();
+                if (existing.Length == 0) return false;
+                updater.Invoke(existing[0]);
                 return true;
             }
         }

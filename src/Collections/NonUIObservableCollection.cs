@@ -19,7 +19,7 @@ namespace Utils.Collections
     public class NonUIObservableCollection<T> : ObservableCollection<T>
     {
         /// <summary>
-        /// Changes raised while IsNotifying is false are buffered here; Replay swaps in a fresh
+        /// Changes raised while notifications are suppressed are buffered here; Replay swaps in a fresh
         /// list before raising so that handlers which modify the collection do not mutate the list
         /// being iterated.
         /// </summary>
@@ -131,16 +131,16 @@ namespace Utils.Collections
         }
 
         /// <summary>
-        /// Raises Count, Item[] and Reset, then discards the buffer; while IsNotifying is false
-        /// these calls do nothing except record the Reset.
+        /// Discards the buffer, then raises Count, Item[] and Reset; while notifications are
+        /// suppressed these calls do nothing except record the Reset for the resume.
         /// </summary>
         public void Refresh()
         {
+            _recordedChanges.Clear();
+            _wasCollectionChanged = false;
             OnPropertyChanged(new PropertyChangedEventArgs("Count"));
             OnPropertyChanged(new PropertyChangedEventArgs("Item[]"));
             OnCollectionChanged(new NotifyCollectionChangedEventArgs(NotifyCollectionChangedAction.Reset));
-            _recordedChanges.Clear();
-            _wasCollectionChanged = false;
         }
 
         public void Replay()
@@ -212,6 +212,11 @@ namespace Utils.Collections
         protected virtual void SetItemBase(int index, T item)
         {
             _wasCollectionChanged = true;
+            var old = this[index] as INotifyPropertyChanged;
+            if (old != null)
+            {
+                old.PropertyChanged -= ItemOnPropertyChanged;
+            }
             var npc = item as INotifyPropertyChanged;
             if (npc != null)
             {
@@ -249,8 +254,11 @@ namespace Utils.Collections
 
         protected virtual void ClearItemsBase()
         {
-            // Items removed by Clear keep their PropertyChanged subscription to this collection.
             _wasCollectionChanged = true;
+            foreach (var npc in this.OfType<INotifyPropertyChanged>())
+            {
+                npc.PropertyChanged -= ItemOnPropertyChanged;
+            }
             base.ClearItems();
         }
 
@@ -264,10 +272,11 @@ namespace Utils.Collections
             {
                 base.OnCollectionChanged(e);
             }
-            else
+            else if (_isCollectionChangeNotificationSuppressed)
             {
-                // While not notifying, the event is recorded instead of raised, which makes a
-                // later Replay possible.
+                // While suppressed, the event is recorded instead of raised, which makes a later
+                // Replay possible. The per-item events of a range call made while notifying are
+                // dropped, as the range raises its own Reset.
                 _wasCollectionChanged = true;
                 _recordedChanges.Add(e);
             }
@@ -299,7 +308,7 @@ namespace Utils.Collections
             // Items are appended after the current end; an empty sequence still raises the
             // trailing Count, Item[] and Reset.
             int ind = Count;
-            foreach (var item in items)
+            foreach (var item in items.ToList())
             {
                 InsertItemBase(ind, item);
                 ind++;
@@ -324,12 +333,14 @@ namespace Utils.Collections
             bool notifying = IsNotifying;
             IsNotifying = false; // stop any publishing on behalf of this collection
 
-            // ClearItems runs while IsNotifying is false, so its Reset is buffered rather than
-            // raised immediately.
+            // The items are read before ClearItems, so a query over this collection still sees
+            // its items. ClearItems runs while IsNotifying is false, so its Reset is not raised
+            // immediately.
+            var list = items.ToList();
             ClearItems();
 
             int ind = Count;
-            foreach (var item in items)
+            foreach (var item in list)
             {
                 InsertItemBase(ind, item);
                 ind++;
@@ -366,7 +377,7 @@ namespace Utils.Collections
 
             // Only the first matching occurrence of each item is removed; items not found are
             // skipped without error.
-            foreach (var item in items)
+            foreach (var item in items.ToList())
             {
                 int index = IndexOf(item);
                 if (index >= 0)

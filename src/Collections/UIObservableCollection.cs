@@ -178,6 +178,13 @@ namespace Utils.Collections
 
         private void SetItemBase(int index, T item)
         {
+            var old = this[index] as INotifyPropertyChanged;
+
+            if (old != null)
+            {
+                old.PropertyChanged -= ItemOnPropertyChanged;
+            }
+
             var npc = item as INotifyPropertyChanged;
 
             if (npc != null)
@@ -213,6 +220,11 @@ namespace Utils.Collections
 
         private void ClearItemsBase()
         {
+            foreach (var npc in this.OfType<INotifyPropertyChanged>())
+            {
+                npc.PropertyChanged -= ItemOnPropertyChanged;
+            }
+
             base.ClearItems();
         }
 
@@ -253,13 +265,17 @@ namespace Utils.Collections
 
                                          int ind = Count;
 
-                                         // The input is materialised once because it is enumerated
-                                         // twice: once to insert and once to raise the Add events.
+                                         // The input is materialised once, so a query over this
+                                         // collection is read before the inserts.
                                          IList<T> list = items as IList<T> ?? items.ToList();
                                          
+                                         // One Add event per item is raised with its index right
+                                         // after its insert, so the count that listeners see agrees.
                                          foreach (var item in list)
                                          {
                                              InsertItemBase(ind, item);
+                                             if (notifying)
+                                                 base.OnCollectionChanged(new NotifyCollectionChangedEventArgs(NotifyCollectionChangedAction.Add, item, ind));
                                              ind++;
                                          }
 
@@ -267,13 +283,6 @@ namespace Utils.Collections
 
                                          OnPropertyChanged(new PropertyChangedEventArgs("Count"));
                                          OnPropertyChanged(new PropertyChangedEventArgs("Item[]"));
-
-                                         // One Add event per item is raised, without a starting
-                                         // index, after all inserts are done.
-                                         foreach (var item in list)
-                                         {
-                                             OnCollectionChanged(new NotifyCollectionChangedEventArgs(NotifyCollectionChangedAction.Add, item));
-                                         }
                                      });
         }
 
@@ -289,12 +298,14 @@ namespace Utils.Collections
                     bool notifying = IsNotifying;
                     IsNotifying = false; // stop any publishing on behalf of this collection
 
+                    // The items are read first, so a query over this collection still sees them.
                     // The nested ClearItems call dispatches through the same context from inside
                     // an Invoke callback.
+                    var list = items.ToList();
                     ClearItems();
 
                     int ind = Count;
-                    foreach (var item in items)
+                    foreach (var item in list)
                     {
                         InsertItemBase(ind, item);
                         ind++;
@@ -323,7 +334,7 @@ namespace Utils.Collections
                                          bool notifying = IsNotifying;
                                          IsNotifying = false; // stop any publishing on behalf of this collection
 
-                                         foreach (var item in items)
+                                         foreach (var item in items.ToList())
                                          {
                                              int index = IndexOf(item);
                                              if (index >= 0)

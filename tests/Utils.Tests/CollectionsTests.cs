@@ -101,6 +101,12 @@ namespace Utils.Tests
             collection.RemoveRange(new[] { 4, 6 });
             Assert.Equal(new[] { 5 }, collection);
             Assert.Equal(new[] { Reset, Reset, Reset }, actions.ToArray());
+
+            // Ranges made while notifying leave nothing to replay on a later resume.
+            collection.SuppressNotifications();
+            collection.Add(7);
+            collection.ResumeNotifications();
+            Assert.Equal(new[] { Reset, Reset, Reset, Add }, actions.ToArray());
         }
 
         private class Observable : INotifyPropertyChanged
@@ -114,7 +120,7 @@ namespace Utils.Tests
         }
 
         [Fact]
-        public void NonUICollectionForwardsItemChangesUntilTheItemIsRemoved()
+        public void CollectionsForwardItemChangesUntilTheItemIsRemoved()
         {
             var item = new Observable();
             var collection = new NonUIObservableCollection<Observable>(NonUIObservableCollectionMode.AddRemoveReplayable) { item };
@@ -123,6 +129,19 @@ namespace Utils.Tests
             item.Change();
             collection.Remove(item);
             item.Change();
+            collection.Add(item);
+            collection.Clear();
+            item.Change();
+            Assert.Equal(1, raised);
+
+            var uiItem = new Observable();
+            var ui = new UIObservableCollection<Observable>(new CountingContext()) { uiItem };
+            ui.ItemPropertyChanged += (sender, e) => raised++;
+            ui[0] = new Observable();
+            uiItem.Change();
+            ui.Add(uiItem);
+            ui.Clear();
+            uiItem.Change();
             Assert.Equal(1, raised);
         }
 
@@ -135,6 +154,8 @@ namespace Utils.Tests
             collection.AddRange(new[] { 1, 2 });
             collection.SetRange(new[] { 3, 4, 5 });
             collection.RemoveRange(new[] { 3 });
+            collection.SetRange(collection.Where(i => i > 3));
+            collection.RemoveRange(collection.Where(i => i == 4));
         }
 
         [Fact]
@@ -142,20 +163,23 @@ namespace Utils.Tests
         {
             var plain = Task.Run(() => new UIObservableCollection<int>()).Result;
             var plainActions = Record(plain);
+            var added = new List<Tuple<int, int>>();
+            plain.CollectionChanged += (sender, e) => { if (e.Action == Add) added.Add(Tuple.Create(e.NewStartingIndex, plain.Count)); };
             ChangeEveryWay(plain);
-            Assert.Equal(new[] { 4, 5 }, plain);
-            Assert.Equal(new[] { Add, Add, Remove, Reset, Add, Add, Reset, Reset }, plainActions.ToArray());
+            Assert.Equal(new[] { 5 }, plain);
+            Assert.Equal(new[] { Add, Add, Remove, Reset, Add, Add, Reset, Reset, Reset, Reset }, plainActions.ToArray());
+            Assert.Equal(new[] { Tuple.Create(0, 1), Tuple.Create(0, 2), Tuple.Create(0, 1), Tuple.Create(1, 2) }, added);
 
             var context = new RecordingSynchronizationContext();
             var onContext = context.CreateOnOwnThread(() => new UIObservableCollection<int>());
             ChangeEveryWay(onContext);
-            Assert.Equal(new[] { 4, 5 }, onContext);
+            Assert.Equal(new[] { 5 }, onContext);
             Assert.True(context.Sent >= 7);
 
             var counting = new CountingContext();
             var given = new UIObservableCollection<int>(new[] { 9 }, counting);
             ChangeEveryWay(given);
-            Assert.Equal(new[] { 4, 5 }, given);
+            Assert.Equal(new[] { 5 }, given);
             Assert.True(counting.Invoked >= 7);
         }
 
