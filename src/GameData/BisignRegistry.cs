@@ -33,11 +33,14 @@ namespace Utils.GameData
                 var data = serializer.ReadObject(gzip) as BisignRegistryData;
                 if (data == null) return;
 
-                Signatures.Clear();
-                foreach (var d in data.Rows)
+                _lock.Write(() =>
                 {
-                    Signatures.Add(new BisignMetadata(d.Filename, d.LastWriteTimeUtc, d.FileSize, d.KeyName, d.KeyData, d.SignatureData));
-                }
+                    Signatures.Clear();
+                    foreach (var d in data.Rows)
+                    {
+                        Signatures.Add(new BisignMetadata(d.Filename, d.LastWriteTimeUtc, d.FileSize, d.KeyName, d.KeyData, d.SignatureData));
+                    }
+                });
             }
         }
 
@@ -45,8 +48,8 @@ namespace Utils.GameData
         {
             var serializer = new DataContractJsonSerializer(typeof(BisignRegistryData));
             var data = new BisignRegistryData();
-            // ToList takes a snapshot before the rows are built.
-            foreach (var metadata in Signatures.ToList())
+            // ToList takes a snapshot under the read lock before the rows are built.
+            foreach (var metadata in _lock.Read(() => Signatures.ToList()))
             {
                 var row = new BisignRegistryDataRow
                 {

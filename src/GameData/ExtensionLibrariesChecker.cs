@@ -82,7 +82,7 @@ namespace Utils.GameData
             }
             foreach (var extensionLibrary in libraries)
             {
-                result.AnyLibraries = extensionLibrary.Files.Any();
+                result.AnyLibraries |= extensionLibrary.Files.Any();
                 var isCorrect32 = extensionLibrary.Files.Any(t => t.Bitness == Bitness.Bit32 && t.IsCorrect);
                 var isCorrect64 = extensionLibrary.Files.Any(t => t.Bitness == Bitness.Bit64 && t.IsCorrect);
                 // These flags accumulate across libraries with |=, so one library meeting a

@@ -39,12 +39,14 @@ namespace Utils.GameData
             return Equals((PboMetaData)obj);
         }
 
+        /// <summary>
+        /// The write time is left out, since Equals allows it 1 ms of slack.
+        /// </summary>
         public override int GetHashCode()
         {
             unchecked
             {
                 var hashCode = (FileName != null ? FileName.GetHashCode() : 0);
-                hashCode = (hashCode * 397) ^ LastWriteTimeUtc.GetHashCode();
                 hashCode = (hashCode * 397) ^ FileSize.GetHashCode();
                 return hashCode;
             }

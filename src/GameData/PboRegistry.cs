@@ -9,8 +9,8 @@ using System.Threading;
 namespace Utils.GameData
 {
     /// <summary>
-    /// Cache of per-archive metadata keyed by path. Lookups take a read lock, Add takes a write
-    /// lock, and the cache is stored as gzip-compressed JSON.
+    /// Cache of per-archive metadata keyed by path. Lookups and Save take a read lock, Add and Load
+    /// take a write lock, and the cache is stored as gzip-compressed JSON.
     /// </summary>
     public class PboRegistry
     {
@@ -34,13 +34,16 @@ namespace Utils.GameData
                 if (data == null) return;
                 // Clearing only happens after a successful read, so a stream that fails to
                 // deserialize throws before any entry is lost.
-                Pbos.Clear();
-                foreach (var row in data.Rows)
+                _lock.Write(() =>
                 {
-                    // Signatures and MatchingKeys are not stored, so loaded entries start with
-                    // empty sets. A filename repeated in the data, ignoring case, makes Add throw.
-                    Pbos.Add(new PboMetaData(row.Filename, row.Hash, row.LastWriteTimeUtc, row.FileSize));
-                }
+                    Pbos.Clear();
+                    foreach (var row in data.Rows)
+                    {
+                        // Signatures and MatchingKeys are not stored, so loaded entries start with
+                        // empty sets. A filename repeated in the data, ignoring case, makes Add throw.
+                        Pbos.Add(new PboMetaData(row.Filename, row.Hash, row.LastWriteTimeUtc, row.FileSize));
+                    }
+                });
             }
         }
 
@@ -48,7 +51,7 @@ namespace Utils.GameData
         {
             var json = new DataContractJsonSerializer(typeof(PboRegistryData));
             var data = new PboRegistryData();
-            foreach (var pbo in Pbos.ToList())
+            foreach (var pbo in _lock.Read(() => Pbos.ToList()))
             {
                 var row = new PboRegistryDataRow()
                 {

@@ -4,6 +4,7 @@ using System.IO;
 using System.Linq;
 using System.Security.Cryptography;
 using System.Text;
+using System.Threading.Tasks;
 using Utils.GameData;
 using Utils.GameData.Steam;
 using Utils.IO.PortableExecutable;
@@ -264,6 +265,18 @@ namespace Utils.Tests
                 var entry = loaded.Get(path);
                 Assert.Equal("a", entry.KeyName);
                 Assert.Equal(Bytes(4, 2), entry.SignatureData);
+
+                // Readers never see the entry missing while another thread loads.
+                for (var i = 0; i < 2000; i++)
+                    registry.Add(new BisignMetadata(path + i, stamp.LastWriteTimeUtc, stamp.Length, "a", null, null));
+                registry.Add(new BisignMetadata(path, stamp.LastWriteTimeUtc, stamp.Length, "b", null, null));
+                saved = new MemoryStream();
+                registry.Save(saved);
+                var loading = Task.Run(() => { for (var i = 0; i < 20; i++) { saved.Position = 0; loaded.Load(saved); } });
+                while (!loading.IsCompleted)
+                    Assert.NotNull(loaded.Get(path));
+                loading.Wait();
+                Assert.Equal("b", loaded.Get(path).KeyName);
 
                 File.SetLastWriteTimeUtc(path, stamp.LastWriteTimeUtc.AddMinutes(-1));
                 Assert.Null(loaded.Get(path));
