@@ -95,12 +95,12 @@ namespace Utils.IO
         [PublicAPI]
         public async Task ExecuteAsync()
         {
-            if (_isRunning)
-            {
-                throw new InvalidOperationException("Operation is already running.");
-            }
             lock (_lock)
             {
+                if (_isRunning)
+                {
+                    throw new InvalidOperationException("Operation is already running.");
+                }
                 _isRunning = true;
             }
             if (!IsLocked)
@@ -129,16 +129,16 @@ namespace Utils.IO
                 throw new DirectoryNotFoundException("Source directory not found.");
             }
 
-            // Target paths are made by replacing the source text with the destination. Example:
-            // source C:\a and destination D:\b turn C:\a\x\y into D:\b\x\y.
-            var injectedPaths = Directory.GetDirectories(_source, "*", System.IO.SearchOption.AllDirectories).Select(d => d.Replace(_source, _destination)).ToList();
+            // Target paths are made by replacing the leading source text with the destination.
+            // Example: source C:\a and destination D:\b turn C:\a\x\y into D:\b\x\y.
+            var injectedPaths = Directory.GetDirectories(_source, "*", System.IO.SearchOption.AllDirectories).Select(d => _destination + d.Substring(_source.Length)).ToList();
             // The destination root goes first, so it is created even when the source has no
             // subfolders.
             injectedPaths.Insert(0, Destination);
 
             // Sizes are taken once, here. Both the space check and the progress totals use these
             // values.
-            var copiedItems = Directory.GetFiles(_source, "*.*", System.IO.SearchOption.AllDirectories).Select(f => new CopyListItem(f, f.Replace(_source, _destination), new FileInfo(f).Length)).ToList();
+            var copiedItems = Directory.GetFiles(_source, "*.*", System.IO.SearchOption.AllDirectories).Select(f => new CopyListItem(f, _destination + f.Substring(_source.Length), new FileInfo(f).Length)).ToList();
             var totalSize = copiedItems.Sum(f => f.Length);
 
             var freeSpace = FileSystemUtils.GetDriveFreeSpace(Destination);
@@ -197,16 +197,15 @@ namespace Utils.IO
 
             // Progress may be null. Per-file progress inside the copy comes from
             // OverwriteFileAsync, with currentProgressData as its starting values.
+            long copiedSize = 0;
             foreach (var currentProcessedFile in copiedItems)
             {
-                const long copiedSize = 0;
-
                 var currentProgressData = new FileProgressData
                 {
                     CurrentSourceFile = currentProcessedFile.OldPath,
                     CurrentDestinationFile = currentProcessedFile.NewPath,
                     BatchTotalLength = totalSize,
-                    BatchProcessedLength = 0,
+                    BatchProcessedLength = copiedSize,
                     CurrentFileProcessedLength = 0,
                     CurrentFileLength = currentProcessedFile.Length
                 };
@@ -217,11 +216,12 @@ namespace Utils.IO
                     CurrentDestinationFile = currentProcessedFile.NewPath,
                     BatchTotalLength = totalSize,
                     BatchProcessedLength = copiedSize,
-                    CurrentFileProcessedLength = copiedSize,
+                    CurrentFileProcessedLength = 0,
                     CurrentFileLength = currentProcessedFile.Length
                 });
 
                 await FileSystemUtils.OverwriteFileAsync(currentProcessedFile.OldPath, currentProcessedFile.NewPath, Progress, currentProgressData);
+                copiedSize += currentProcessedFile.Length;
 
                 Progress?.Report(new FileProgressData
                 {
@@ -229,7 +229,7 @@ namespace Utils.IO
                     CurrentDestinationFile = currentProcessedFile.NewPath,
                     BatchTotalLength = totalSize,
                     BatchProcessedLength = copiedSize,
-                    CurrentFileProcessedLength = copiedSize,
+                    CurrentFileProcessedLength = currentProcessedFile.Length,
                     CurrentFileLength = currentProcessedFile.Length
                 });
             }

@@ -77,6 +77,8 @@ namespace Utils.Tests
             {
                 source.Write("a.txt", "a");
                 source.Write("sub/deep/c.bin", new string('c', 200000));
+                // A subfolder whose name holds the source path's text again.
+                source.Write("sub" + source.Path + "/d.txt", "d");
                 var destination = Path.Combine(target.Path, "copy");
                 var progress = new RecordingProgress();
                 var operation = new CopyDirectoryOperation(source.Path, destination, false) { Progress = progress };
@@ -87,6 +89,7 @@ namespace Utils.Tests
 
                 Assert.Equal(Tree(source.Path), Tree(destination));
                 Assert.Contains(progress.Reports, r => r.CurrentSourceFile.EndsWith("c.bin") && r.CurrentFileProcessedLength == 200000 && r.CurrentFileProgress == 100);
+                Assert.Equal(100, progress.Reports.Last().Progress);
                 Assert.IsType<InvalidOperationException>(lockedChange);
                 Assert.False(operation.IsLocked);
             }
