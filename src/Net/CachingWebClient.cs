@@ -66,9 +66,11 @@ namespace Utils.Net
 			}
 			var webRequest = await _webCache.Build(address, _capabilities).ConfigureAwait(false);
 			// The whole body is buffered before StoreAsync copies it to disk.
-			var webResponse = await _internalWebClient.SendAsync(webRequest, HttpCompletionOption.ResponseContentRead).ConfigureAwait(false);
-			var result = await _webCache.StoreAsync(address, webResponse).ConfigureAwait(false);
-			return result;
+			using (var webResponse = await _internalWebClient.SendAsync(webRequest, HttpCompletionOption.ResponseContentRead).ConfigureAwait(false))
+			{
+				var result = await _webCache.StoreAsync(address, webResponse).ConfigureAwait(false);
+				return result;
+			}
 		}
 
 		public void CancelPendingRequests()

@@ -168,7 +168,7 @@ namespace Utils.Net
 		/// </summary>
 		public void Cleanup()
 		{
-			// First drops entries whose file is missing, then deletes every file in the root not
+			// First drops entries whose file is missing or unnamed, then deletes every file in the root not
 			// named by a remaining entry. Matching relies on both paths being built from
 			// _cacheRootPath.
 			var deleteFiles = new HashSet<string>();
@@ -177,7 +177,7 @@ namespace Utils.Net
 			// List all
 			foreach (var pair in _items)
 			{
-				var path = Path.Combine(_cacheRootPath, pair.Value.FileName);
+				var path = pair.Value.FileName == null ? null : Path.Combine(_cacheRootPath, pair.Value.FileName);
 				if (!File.Exists(path))
 				{
 					removeCacheItems.Add(pair);
@@ -191,6 +191,8 @@ namespace Utils.Net
 			{
 				_items.Remove(pair);
 			}
+			// A fresh cache has no root yet, and then nothing to delete.
+			Directory.CreateDirectory(_cacheRootPath);
 			var currentFileNames = Directory.GetFiles(_cacheRootPath);
 			foreach (var currentFileName in currentFileNames)
 			{

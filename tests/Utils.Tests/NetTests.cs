@@ -41,6 +41,7 @@ namespace Utils.Tests
             using (var server = new LocalServer())
             using (var dir = new TempDirectory())
             {
+                new WebCache(Path.Combine(dir.Path, "fresh")).Cleanup();
                 var cache = new WebCache(dir.Path);
                 using (var client = new CachingWebClient(cache, BothCapabilities))
                     await client.DownloadStringTaskAsync(server.Url);
