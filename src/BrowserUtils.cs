@@ -10,11 +10,11 @@ public class BrowserUtils {
 
     /// <summary>
     /// The appSettings value for key is a format string; args fill its placeholders before the URL
-    /// is opened.
+    /// is opened. A missing key gives false.
     /// </summary>
     public static bool TryOpenUrlByKey( string key, params string[] args ) {
             var uri = ConfigurationManager.AppSettings[key];
-            return TryOpenUrl( string.Format( uri, args ) );
+            return uri != null && TryOpenUrl( string.Format( uri, args ) );
         }
 
     public static bool TryOpenUrl( string url ) {

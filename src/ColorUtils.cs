@@ -73,8 +73,9 @@ public static class ColorUtils {
             g = HueToRgb(m1, m2, h);
             b = HueToRgb(m1, m2, h-h4);
         }
-        // Truncates rather than rounds. Example: 0.999*255=254.7 becomes 254.
-        return Color.FromRgb((byte) (r*255), (byte) (g*255), (byte) (b*255));
+        // Rounds, so a channel computed a little below a whole number keeps its value. Example:
+        // 0.999*255=254.7 becomes 255.
+        return Color.FromRgb((byte) Math.Round(r*255), (byte) Math.Round(g*255), (byte) Math.Round(b*255));
     }
 
     /// <summary>

@@ -19,6 +19,8 @@ namespace Utils {
 
         private readonly System.Threading.Timer _timer;
 
+        private int _isChecking;
+
         public ConnectionChecker() {
             // Created stopped; StartChecking arms the timer.
             _timer = new System.Threading.Timer(_timer_Tick, null, Timeout.Infinite, Timeout.Infinite);
@@ -54,6 +56,9 @@ namespace Utils {
         /// themselves.
         /// </summary>
         private async void _timer_Tick(object state) {
+            // A tick that comes while the previous one still runs is skipped, so a slow check
+            // cannot overwrite a newer status or raise events out of order.
+            if (Interlocked.Exchange(ref _isChecking, 1) == 1) return;
             var lastState = CurrentStatus;
             // Any stops at the first reachable URL, so later URLs are tried only when earlier ones
             // fail.
@@ -68,6 +73,7 @@ namespace Utils {
                 CurrentStatus = result;
                 StatusChanged.Raise(this, new EventArgs<ConnectionStatus>( result ));
             }
+            Interlocked.Exchange(ref _isChecking, 0);
         }
     }
 }
