@@ -84,7 +84,7 @@ namespace Utils.Media
             if (!File.Exists(path))
                 throw new FileNotFoundException("Image file was not found.", path);
 
-            var bitmapFrame = BitmapFrame.Create(new Uri(path, UriKind.RelativeOrAbsolute));
+            var bitmapFrame = BitmapFrame.Create(new Uri(Path.GetFullPath(path)));
             var stream = SaveToJpegStream(bitmapFrame);
 
             // We do a loop to compute the size consistently
